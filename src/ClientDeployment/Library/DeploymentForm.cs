@@ -541,7 +541,7 @@ namespace ClientDeployment.Library
                     this.FecharJanela();
                 }
 
-                if (e.DownloadStatus == FileDownloader.DownloadStatus.UpdateNotAvailable)
+                if (e.DownloadStatus == FileDownloader.DownloadStatus.FileNotFound)
                 {
                     this.SetStatus("Atualização não disponível");
                     this.ProcessarProximaEtapa();
