@@ -1,0 +1,37 @@
+using System;
+using System.Threading;
+using ClientDeployment.Library.Core;
+using Xunit;
+
+namespace ClientDeployment.Tests
+{
+    public class DisponibilidadeManagerTest
+    {
+        private static bool Verificar(string updateLocation)
+        {
+            Environment.SetEnvironmentVariable("CLICKONCE_UPDATE_LOCATION", updateLocation);
+            try
+            {
+                DisponibilidadeManager manager = new DisponibilidadeManager();
+                manager.ConnectionTimeout = 5000;
+                bool? disponivel = null;
+                manager.VerificacaoCompleted += delegate(DisponibilidadeManager sender, DisponibilidadeManager.VerificacaoCompletedEventArgs e) { disponivel = e.Disponivel; };
+                manager.Start();
+                Assert.True(SpinWait.SpinUntil(() => disponivel.HasValue, 10000));
+                return disponivel.Value;
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CLICKONCE_UPDATE_LOCATION", null);
+            }
+        }
+
+        [Fact]
+        public void AvailableOnlyWhenUpdateLocationAnswers200()
+        {
+            Assert.True(Verificar(Servidores.Manifesto("disponivel.application", new Version(1, 0))));
+            Assert.False(Verificar(Servidores.UrlPublicacao + "/inexistente.application"));
+            Assert.False(Verificar(null));
+        }
+    }
+}
