@@ -1,8 +1,8 @@
 // Stand-in for the ClickOnce runtime (System.Deployment.Application): Mono's System.Deployment.dll
 // is empty. The program counts as network deployed only when the environment variable
 // CLICKONCE_UPDATE_LOCATION names the URL of its deployment manifest; the check and the update read
-// the version of that manifest's assemblyIdentity, and the update keeps the manifest beside the
-// program as the installed version.
+// the version of that manifest's assemblyIdentity against the program's version, and the update
+// keeps the manifest beside the program, under its own file name, as the installed version.
 using System.ComponentModel;
 using System.IO;
 using System.Net;
@@ -54,9 +54,9 @@ namespace System.Deployment.Application
             }
         }
 
-        private static string ManifestoInstalado
+        private string ManifestoInstalado
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Assembly.GetEntryAssembly().GetName().Name + ".application"); }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(UpdateLocation.LocalPath)); }
         }
         #endregion
 

@@ -146,7 +146,8 @@ namespace SqlServer
             }
             catch (Exception ex)
             {
-                Erro(50000, ex.Message);
+                PostgresException erro = ex as PostgresException;
+                Erro(50000, erro != null ? erro.MessageText : ex.Message);
                 Done(0x02, 0);
             }
         }

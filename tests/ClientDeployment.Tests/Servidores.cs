@@ -15,6 +15,7 @@ namespace ClientDeployment.Tests
         public const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=master;User ID=sa;Password=sa";
         public const string UrlPublicacao = "http://127.0.0.1:8085";
         public static readonly string Publicacao = Environment.GetEnvironmentVariable("PUBLICACAO");
+        public static readonly string Mailbox = Path.Combine(Environment.GetEnvironmentVariable("EXECUCAO") ?? "/tmp/clientdeployment", "mailbox", "new");
 
         public static void Script(string modulo, string banco, string versao, string conteudo)
         {

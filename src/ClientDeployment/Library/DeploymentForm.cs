@@ -868,19 +868,19 @@ namespace ClientDeployment.Library
         {
             this.FecharJanelaTimer.Enabled = false;
 
-            if (_atualizacaoCancelada)
-                this.DialogResult = DialogResult.Cancel;
-            else
-                this.DialogResult = DialogResult.OK;
-
-            _download = null;
-
             if (_aplicacaoAtualizada)
             {
                 MessageApplicationUpdatedForm m = new MessageApplicationUpdatedForm();
                 m.ShowDialog();
                 Application.Restart();
             }
+
+            if (_atualizacaoCancelada)
+                this.DialogResult = DialogResult.Cancel;
+            else
+                this.DialogResult = DialogResult.OK;
+
+            _download = null;
 
             this.Close();
         }
