@@ -7,13 +7,13 @@ namespace ClientDeployment.Tests
 {
     public class DisponibilidadeManagerTest
     {
-        private static bool Verificar(string updateLocation)
+        private static bool Verificar(string updateLocation, int connectionTimeout = 5000)
         {
             Environment.SetEnvironmentVariable("CLICKONCE_UPDATE_LOCATION", updateLocation);
             try
             {
                 DisponibilidadeManager manager = new DisponibilidadeManager();
-                manager.ConnectionTimeout = 5000;
+                manager.ConnectionTimeout = connectionTimeout;
                 bool? disponivel = null;
                 manager.VerificacaoCompleted += delegate(DisponibilidadeManager sender, DisponibilidadeManager.VerificacaoCompletedEventArgs e) { disponivel = e.Disponivel; };
                 manager.Start();
@@ -32,6 +32,12 @@ namespace ClientDeployment.Tests
             Assert.True(Verificar(Servidores.Manifesto("disponivel.application", new Version(1, 0))));
             Assert.False(Verificar(Servidores.UrlPublicacao + "/inexistente.application"));
             Assert.False(Verificar(null));
+        }
+
+        [Fact]
+        public void TimeoutOfZeroGivesUpAtOnce()
+        {
+            Assert.False(Verificar(Servidores.Manifesto("disponivel.application", new Version(1, 0)), 0));
         }
     }
 }

@@ -9,6 +9,7 @@ namespace ClientDeployment.Tests
     public class QueryManagerTest
     {
         private readonly List<QueryManager.ScriptErrorEventArgs> _erros = new List<QueryManager.ScriptErrorEventArgs>();
+        private readonly List<QueryManager.ExecuteScriptsProgressChangedEventArgs> _progresso = new List<QueryManager.ExecuteScriptsProgressChangedEventArgs>();
 
         private QueryManager Executar(string script, bool transaction, string connectionString)
         {
@@ -16,6 +17,7 @@ namespace ClientDeployment.Tests
             ManualResetEvent concluido = new ManualResetEvent(false);
             queryManager.GetListCompleted += delegate { queryManager.StartExecuteStripts(0, 0); };
             queryManager.ScriptError += delegate(QueryManager sender, QueryManager.ScriptErrorEventArgs e) { _erros.Add(e); };
+            queryManager.ExecuteScriptsProgressChanged += delegate(QueryManager sender, QueryManager.ExecuteScriptsProgressChangedEventArgs e) { _progresso.Add(e); };
             queryManager.ExecuteScriptsCompleted += delegate { concluido.Set(); };
             queryManager.File = Encoding.UTF8.GetBytes(script);
             queryManager.ConnectionString = connectionString;
@@ -57,6 +59,8 @@ namespace ClientDeployment.Tests
 
             Assert.Empty(queryManager.ErrorList);
             Assert.Equal("1", Servidores.Executar("qm_novo", "SELECT count(*) FROM clientes"));
+            Assert.Equal(new[] { 0, 25, 50, 75, 100 }, _progresso.ConvertAll(p => p.ProgressPercentage));
+            Assert.Equal(4, _progresso[4].ScriptsCompleted);
         }
 
         [Fact]
