@@ -689,9 +689,11 @@ namespace ClientDeployment.Library
 
                 SmtpClient client = new SmtpClient(smtpServer);
                 client.Credentials = new NetworkCredential(smtpUser, smtpPassword);
-                client.EnableSsl = false;
+                client.EnableSsl = true;
                 client.Port = 587;
-                client.Send(message);
+                using (message)
+                using (client)
+                    client.Send(message);
 
                 return true;
             }
