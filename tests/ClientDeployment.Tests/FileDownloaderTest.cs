@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using ClientDeployment.Library.Core;
@@ -14,7 +16,7 @@ namespace ClientDeployment.Tests
 
         public FileDownloaderTest()
         {
-            _downloader.DownloadCompleted += delegate(FileDownloader sender, FileDownloader.DownloadCompletedEventArgs e) { _concluidos.Add(e); };
+            _downloader.DownloadCompleted += delegate(FileDownloader sender, FileDownloader.DownloadCompletedEventArgs e) { lock (_concluidos) _concluidos.Add(e); };
         }
 
         private FileDownloader.DownloadCompletedEventArgs Baixar(string url, FileDownloader.DownloadStatus? esperado = null)
@@ -22,7 +24,8 @@ namespace ClientDeployment.Tests
             _concluidos.Clear();
             _downloader.DocumentUrl = url;
             _downloader.StartDownload();
-            Assert.True(SpinWait.SpinUntil(() => _concluidos.Count > 0 && (esperado == null || _concluidos[_concluidos.Count - 1].DownloadStatus == esperado), 15000));
+            // the download thread adds to the list: read it under the same lock
+            Assert.True(SpinWait.SpinUntil(() => { lock (_concluidos) return _concluidos.Count > 0 && (esperado == null || _concluidos[_concluidos.Count - 1].DownloadStatus == esperado); }, 15000));
             return _concluidos[_concluidos.Count - 1];
         }
 
@@ -63,16 +66,36 @@ namespace ClientDeployment.Tests
             concluido = Baixar("http://127.0.0.1:1/download.aspx?Modulo=Downloader&BancoLocal=fd_atual&versao=1.0.0");
             Assert.Equal(FileDownloader.DownloadStatus.ErrorNotIdentified, concluido.DownloadStatus);
             Assert.NotEmpty(concluido.Message);
+
+            // a connection that drops before Content-Length is reached: the incomplete file is not handed on
+            TcpListener servidor = new TcpListener(IPAddress.Loopback, 0);
+            servidor.Start();
+            new Thread(delegate()
+            {
+                using (TcpClient cliente = servidor.AcceptTcpClient())
+                {
+                    cliente.GetStream().Read(new byte[4096], 0, 4096);
+                    byte[] resposta = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100\r\nContent-Disposition: attachment; filename=1.0.1.sql\r\n\r\nSELECT");
+                    cliente.GetStream().Write(resposta, 0, resposta.Length);
+                }
+                servidor.Stop();
+            }).Start();
+            concluido = Baixar("http://127.0.0.1:" + ((IPEndPoint)servidor.LocalEndpoint).Port + "/download.aspx");
+            Assert.Equal(FileDownloader.DownloadStatus.ErrorNotIdentified, concluido.DownloadStatus);
+            Assert.Equal("Ocorreu uma falha ao baixar o arquivo, o arquivo está incompleto.", concluido.Message);
+            Assert.False(SpinWait.SpinUntil(() => _concluidos.Count > 1, 1000));
         }
 
         [Fact]
         public void CancelledDownloadEndsCancelled()
         {
-            string url = Servidores.Manifesto("cancelado.application", new Version(1, 0));
-            _downloader.CancelDownload();
+            Servidores.Script("Downloader", "fd_cancelado", "1.0.0", "SELECT 1");
+            string url = Servidores.UrlPublicacao + "/download.aspx?Modulo=Downloader&BancoLocal=fd_cancelado&versao=";
+            _downloader.DownloadStarted += delegate { _downloader.CancelDownload(); };
 
             Baixar(url, FileDownloader.DownloadStatus.Cancelled);
 
+            Assert.Single(_concluidos);
             Assert.True(_downloader.Cancelled);
             Assert.Empty(_downloader.Arquivo);
         }

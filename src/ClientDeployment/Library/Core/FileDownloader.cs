@@ -247,6 +247,9 @@ namespace ClientDeployment.Library.Core
         #region Public Methods
         public void StartDownload()
         {
+            DoCancel = false;
+            _cancelled = false;
+            BytesDownloaded = 0;
             ThreadStart downloadThreadRef = new ThreadStart(StartDownloadThread);
             _currentThread = new Thread(downloadThreadRef);
             _currentThread.Name = "FileDownloader";
@@ -322,7 +325,7 @@ namespace ClientDeployment.Library.Core
                         ReadFully(webResponseStream, temparquivo);
                         _arquivo = temparquivo.ToArray();
 
-                        if (!string.IsNullOrEmpty(contentLength))
+                        if (!string.IsNullOrEmpty(contentLength) && !_cancelled)
                         {
                             int totalBytesArquivo = 0;
                             int.TryParse(contentLength, out totalBytesArquivo);
@@ -333,17 +336,18 @@ namespace ClientDeployment.Library.Core
                                 {
                                     DownloadCompleted.Invoke(this, new DownloadCompletedEventArgs(DownloadStatus.ErrorNotIdentified, "Ocorreu uma falha ao baixar o arquivo, o arquivo está incompleto."));
                                 }
+                                return;
                             }
                         }
 
                         // Descompacta o arquivo caso a extensão seja .gz
-                        if (_arquivoCompactado)
+                        if (_arquivoCompactado && !_cancelled)
                         {
                             _arquivo = GZipUtil.Decompress(_arquivo);
                         }
 
                         // Verifica se foi retornado arquivo
-                        if (httpResponse.ContentType == "text/xml")
+                        if (httpResponse.ContentType == "text/xml" && !_cancelled)
                         {
                             string retorno = string.Empty;
                             retorno = Encoding.UTF8.GetString(_arquivo);
@@ -396,6 +400,7 @@ namespace ClientDeployment.Library.Core
                     }
 
                     HttpStatusCode exceptionStatusCode = (webEx.Response as HttpWebResponse).StatusCode;
+                    webEx.Response.Close();
                     switch (exceptionStatusCode)
                     {
                         case HttpStatusCode.NotAcceptable:
