@@ -228,11 +228,11 @@ namespace ClientDeployment.Library.Core
                 line = line.Trim();
 
                 // Only a line that is exactly GO after trimming, in any case, ends a batch; "GO 5"
-                // or "GO -- x" stays inside the query text. Consecutive GO lines add no empty
-                // batch because query is empty after the first.
+                // or "GO -- x" stays inside the query text. Consecutive GO lines, blank lines
+                // between them included, add no empty batch.
                 if (line.ToUpper().Equals("GO"))
                 {
-                    if (query != string.Empty)
+                    if (query.Trim() != string.Empty)
                     {
                         _queries.Add(query.Trim());
                         query = string.Empty;
@@ -248,11 +248,10 @@ namespace ClientDeployment.Library.Core
                     // as a comment.
                     if (line.Contains("Script File"))
                     {
-                        // The file name is the text between the first pair of single quotes. A
-                        // marker line with no quote makes textoScript[1] throw on this background
-                        // thread, which then never sets IsGetListConcluded.
+                        // The file name is the text between the first pair of single quotes; a
+                        // marker line with no quote keeps the previous name.
                         string[] textoScript = line.Split('\'');
-                        if (textoScript[1] != string.Empty)
+                        if (textoScript.Length > 1 && textoScript[1] != string.Empty)
                             _nomeArquivoAuxiliar = textoScript[1];
                     }
 
