@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ClientDeployment.Library.Core;
 using Xunit;
@@ -37,7 +39,17 @@ namespace ClientDeployment.Tests
         [Fact]
         public void TimeoutOfZeroGivesUpAtOnce()
         {
-            Assert.False(Verificar(Servidores.Manifesto("disponivel.application", new Version(1, 0)), 0));
+            // a server that takes the connection and never answers, so no answer can come before the wait
+            TcpListener mudo = new TcpListener(IPAddress.Loopback, 0);
+            mudo.Start();
+            try
+            {
+                Assert.False(Verificar("http://127.0.0.1:" + ((IPEndPoint)mudo.LocalEndpoint).Port + "/mudo.application", 0));
+            }
+            finally
+            {
+                mudo.Stop();
+            }
         }
     }
 }

@@ -104,7 +104,8 @@ namespace ClientDeployment.Library.Core
                   HttpWebResponse response;
                   response = (HttpWebResponse)request.EndGetResponse(result);                
                   // Only a 200 answer counts as available; other success codes return false.
-                  return response.StatusCode == HttpStatusCode.OK;
+                  using (response)
+                      return response.StatusCode == HttpStatusCode.OK;
               }
               catch { };
               return false;
