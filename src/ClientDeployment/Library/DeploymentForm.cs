@@ -729,6 +729,7 @@ namespace ClientDeployment.Library
                 catch (Exception ex)
                 {
                     MessageBox.Show(string.Format("Não foi possível verificar se existem atualizações para a aplicação, detalhes: {0}", ex.Message));
+                    ProcessarProximaEtapa();
                 }
             }
             else
@@ -851,6 +852,11 @@ namespace ClientDeployment.Library
                 else if (e.Error is System.Deployment.Application.TrustNotGrantedException)
                 {
                     System.Windows.Forms.MessageBox.Show("A aplicação não foi atualizada. O sistema não possui o nível de acesso suficiente para executar esta operação.\r\nPor favor entre em contato com o administrador da sua rede ou suporte técnico para maiores detalhes. Erro: " + e.Error.Message);
+                    ProcessarProximaEtapa();
+                }
+                else if (e.Error != null)
+                {
+                    System.Windows.Forms.MessageBox.Show("Não foi possível instalar a última versão da aplicação. Erro: " + e.Error.Message);
                     ProcessarProximaEtapa();
                 }
                 else
