@@ -92,7 +92,7 @@ namespace ClientDeployment.Library.Core
                   // Waits at most ConnectionTimeout milliseconds; the default of 0 makes the wait
                   // return at once unless the callback already ran, so a timeout must be set
                   // before Start to get a real check.
-                  bool success = o.WaitOne((Int32)_connectionTimeout);
+                  bool success = o.WaitOne(_connectionTimeout);
                   if (!success)
                   {
                       // aborting the request, which will invoke the callback passing the 'o' event
